@@ -36,7 +36,7 @@ namespace WatermarkDeamon
         public void loadConfig() {
             string dir = Directory.GetCurrentDirectory();
             Console.WriteLine(dir);
-            var ini = new IniFile(dir + @"\config.ini");
+            var ini = new IniFile(Path.Combine(dir, "config.ini"));
             this.WorkingDirectory = ini.IniReadValue("Adresare", "vstupni");
             this.OutputFolder = ini.IniReadValue("Adresare", "vystupni");
 
