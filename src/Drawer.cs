@@ -59,7 +59,7 @@ namespace WatermarkDeamon
         public void drawWatermark(string img)
         {
             string pngFilePath = img;
-            string path = this.WorkingDirectory + @"\" + img;
+            string path = Path.Combine(this.WorkingDirectory, img);
             Bitmap imgPhotograph = null;
             if (File.Exists(path)) {
                 int count = 0;
@@ -131,15 +131,15 @@ namespace WatermarkDeamon
                 if (this.imgSameOutput == 0)
                 {
                     fnWm = pngFilePath + "__";
-                    imgPhotograph.Save(this.WorkingDirectory + @"\" + fnWm, ImageFormat.Jpeg);
+                    imgPhotograph.Save(Path.Combine(this.WorkingDirectory, fnWm), ImageFormat.Jpeg);
                     imgPhotograph.Dispose();
-                    File.Delete(this.WorkingDirectory + @"\" + pngFilePath); //delete original file
-                    File.Move(this.WorkingDirectory + @"\" + fnWm, this.WorkingDirectory + @"\" + pngFilePath); //rename file
+                    File.Delete(Path.Combine(this.WorkingDirectory, pngFilePath)); //delete original file
+                    File.Move(Path.Combine(this.WorkingDirectory, fnWm), Path.Combine(this.WorkingDirectory, pngFilePath)); //rename file
                 }
                 else if (this.imgSameOutput == 1)
                 {
                     fnWm = "wm_" + pngFilePath;
-                    imgPhotograph.Save(this.WorkingDirectory + @"\" + fnWm, ImageFormat.Jpeg);
+                    imgPhotograph.Save(Path.Combine(this.WorkingDirectory, fnWm), ImageFormat.Jpeg);
                 }
                 else if (this.imgSameOutput == 2)
                 {
@@ -164,7 +164,7 @@ namespace WatermarkDeamon
 
                     // Keeps the input file name, so an input that was not JPEG is still written as
                     // JPEG under its old extension.
-                    imgPhotograph.Save(this.OutputFolder + @"\" + pngFilePath, myImageCodecInfo, myEncoderParameters);
+                    imgPhotograph.Save(Path.Combine(this.OutputFolder, pngFilePath), myImageCodecInfo, myEncoderParameters);
                 }
                 stream.Close();
                 imgPhotograph.Dispose();
