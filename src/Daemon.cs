@@ -60,13 +60,19 @@ namespace WatermarkDeamon
                 string msg = "The file " + e.Name + " has been just watermarked " + e.FullPath + ".";                
                 // Each matching file is stamped on its own background thread, so a slow stamp does
                 // not hold up the watcher's event thread and does not keep the process alive on
-                // exit.
+                // exit. A stamp that fails is reported instead of ending the process.
                 new Thread(() => 
                 {
-                    drawer.drawWatermark(Path.GetFileName(e.FullPath));
+                    try
+                    {
+                        drawer.drawWatermark(Path.GetFileName(e.FullPath));
+                        Console.WriteLine(msg);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("The file " + e.Name + " has not been watermarked: " + ex.Message);
+                    }
                 }) { IsBackground = true }.Start();
-                
-                Console.WriteLine(msg);
 
             }
         }

@@ -63,7 +63,7 @@ namespace WatermarkDeamon
             Bitmap imgPhotograph = null;
             if (File.Exists(path)) {
                 int count = 0;
-                FileStream stream;
+                FileStream stream = null;
                 // Retries while another process still holds the file open: 5000 tries with 20 ms
                 // sleeps is about 100 seconds before giving up.
                 while (true)
@@ -83,6 +83,11 @@ namespace WatermarkDeamon
                             throw new Exception("The file received from the Map Server is not a valid jpeg image", e);
                         Thread.Sleep(20);
                         continue;
+                    }
+                    catch (ArgumentException)
+                    {
+                        stream.Close();
+                        throw;
                     }
                     break;
                 }
@@ -122,6 +127,7 @@ namespace WatermarkDeamon
                 int y = position[1];
                 grPhotograph.DrawImage(imgWatermark, new Rectangle(x, y, wmWidth, wmHeight), 0, 0, wmWidth, wmHeight, GraphicsUnit.Pixel, imageAttributes);
                 grPhotograph.Dispose();
+                imageAttributes.Dispose();
 
                 //save file
                 string fnWm = "";

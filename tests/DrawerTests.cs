@@ -31,6 +31,9 @@ namespace WatermarkDeamon.Tests
                 photo.Save(Path.Combine(dir, "photo.jpg"), ImageFormat.Jpeg);
             }
             File.WriteAllText(Path.Combine(dir, "note.txt"), "not a photo");
+            File.WriteAllText(Path.Combine(dir, "broken.jpg"), "not a photo either");
+            var console = new StringWriter();
+            Console.SetOut(console);
 
             var watch = new InotifyDir();
             watch.runWatch();
@@ -39,6 +42,7 @@ namespace WatermarkDeamon.Tests
                 Assert.True(SpinWait.SpinUntil(watch.isMonitoring, 10000));
                 Thread.Sleep(1000); // isMonitoring turns true just before the watcher raises events
                 File.Move(Path.Combine(dir, "note.txt"), Path.Combine(dir, "in", "note.txt"));
+                File.Move(Path.Combine(dir, "broken.jpg"), Path.Combine(dir, "in", "broken.jpg"));
                 File.Move(Path.Combine(dir, "photo.jpg"), Path.Combine(dir, "in", "photo.jpg"));
                 string output = Path.Combine(dir, "out", "photo.jpg");
                 Assert.True(SpinWait.SpinUntil(() => File.Exists(output), 20000));
@@ -51,6 +55,9 @@ namespace WatermarkDeamon.Tests
                     AssertNear(Color.FromArgb(128, 128, 128), result.GetPixel(100, 40));
                 }
                 Assert.False(File.Exists(Path.Combine(dir, "out", "note.txt")));
+                // a .jpg that is no image is reported as such and does not end the process
+                Assert.Contains("broken.jpg has not been watermarked", console.ToString());
+                Assert.DoesNotContain("broken.jpg has been just watermarked", console.ToString());
             }
             finally
             {
