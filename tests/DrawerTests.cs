@@ -33,6 +33,7 @@ namespace WatermarkDeamon.Tests
             File.WriteAllText(Path.Combine(dir, "note.txt"), "not a photo");
             File.WriteAllText(Path.Combine(dir, "broken.jpg"), "not a photo either");
             var console = new StringWriter();
+            var stdout = Console.Out;
             Console.SetOut(console);
 
             var watch = new InotifyDir();
@@ -61,6 +62,7 @@ namespace WatermarkDeamon.Tests
             }
             finally
             {
+                Console.SetOut(stdout);
                 watch.stopDeamon();
             }
         }
