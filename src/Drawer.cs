@@ -58,7 +58,6 @@ namespace WatermarkDeamon
 
         public void drawWatermark(string img)
         {
-            string pngFilePath = img;
             string path = Path.Combine(this.WorkingDirectory, img);
             Bitmap imgPhotograph = null;
             if (File.Exists(path)) {
@@ -136,15 +135,15 @@ namespace WatermarkDeamon
                 // leaves only the "__" copy.
                 if (this.imgSameOutput == 0)
                 {
-                    fnWm = pngFilePath + "__";
+                    fnWm = img + "__";
                     imgPhotograph.Save(Path.Combine(this.WorkingDirectory, fnWm), ImageFormat.Jpeg);
                     imgPhotograph.Dispose();
-                    File.Delete(Path.Combine(this.WorkingDirectory, pngFilePath)); //delete original file
-                    File.Move(Path.Combine(this.WorkingDirectory, fnWm), Path.Combine(this.WorkingDirectory, pngFilePath)); //rename file
+                    File.Delete(Path.Combine(this.WorkingDirectory, img)); //delete original file
+                    File.Move(Path.Combine(this.WorkingDirectory, fnWm), Path.Combine(this.WorkingDirectory, img)); //rename file
                 }
                 else if (this.imgSameOutput == 1)
                 {
-                    fnWm = "wm_" + pngFilePath;
+                    fnWm = "wm_" + img;
                     imgPhotograph.Save(Path.Combine(this.WorkingDirectory, fnWm), ImageFormat.Jpeg);
                 }
                 else if (this.imgSameOutput == 2)
@@ -170,7 +169,7 @@ namespace WatermarkDeamon
 
                     // Keeps the input file name, so an input that was not JPEG is still written as
                     // JPEG under its old extension.
-                    imgPhotograph.Save(Path.Combine(this.OutputFolder, pngFilePath), myImageCodecInfo, myEncoderParameters);
+                    imgPhotograph.Save(Path.Combine(this.OutputFolder, img), myImageCodecInfo, myEncoderParameters);
                 }
                 stream.Close();
                 imgPhotograph.Dispose();
