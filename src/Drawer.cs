@@ -156,9 +156,9 @@ namespace WatermarkDeamon
                     myImageCodecInfo = null;
                     // The JPEG codec is looked up among decoders; the match is by FormatID, so the
                     // same CLSID is used for saving.
-                    ImageCodecInfo[] encoders = ImageCodecInfo.GetImageDecoders();
+                    ImageCodecInfo[] decoders = ImageCodecInfo.GetImageDecoders();
 
-                    foreach (ImageCodecInfo codec in encoders)
+                    foreach (ImageCodecInfo codec in decoders)
                         if (codec.FormatID == ImageFormat.Jpeg.Guid)
                             myImageCodecInfo = codec; //clsid
 
